@@ -1,0 +1,24 @@
+using System.ServiceModel;
+
+namespace KactusDiscovery
+{
+    /// <summary>
+    /// Builds the client channel for contract T on the application server: valueA is the host,
+    /// valueB the port, and the endpoint is named after the contract.
+    /// </summary>
+    public class ServiceWrapper<T>
+    {
+        private readonly ChannelFactory<T> factory;
+
+        public ServiceWrapper(string valueA, string valueB)
+        {
+            factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
+                new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + typeof(T).Name));
+        }
+
+        public T Channel
+        {
+            get { return factory.CreateChannel(); }
+        }
+    }
+}

@@ -3,7 +3,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.ServiceModel;
 using AppServer;
-using KNmProldBD;
 using Xunit;
 
 namespace KNmProldBD.Tests

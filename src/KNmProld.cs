@@ -38,8 +38,9 @@ namespace KNmProldBD
         private string g_valueB;
 
         /// <summary>
-        /// Retries once after a reconnect. The retry sits outside the try, so a second failure
-        /// reaches the COM client as a raw exception, not a COMException.
+        /// Retries once after a reconnect when the channel drops. The retry sits outside the try, so
+        /// a second failure reaches the COM client as a raw exception, not a COMException. A timeout
+        /// is reported with no retry, because the server may already have applied the delta.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -66,10 +67,7 @@ namespace KNmProldBD
             }
             catch (TimeoutException ex)
             {
-                InicializaServer();
-
-                object objs = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return objs == null ? DBNull.Value : objs;
+                throw new COMException(ex.GetType().FullName + Message);
             }
             catch (Exception exc)
             {
@@ -315,13 +313,13 @@ namespace KNmProldBD
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException ex)
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (Exception exc)
             {
@@ -553,8 +551,8 @@ namespace KNmProldBD
         {
             Set_Appserver(g_valueA, g_valueB);
 
-            // A communication failure during this login returns 0 instead of throwing. The retry
-            // that follows then runs on a channel that may not be logged in.
+            // A communication failure during this login also returns 1, so no retry runs on a
+            // channel that is not logged in.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new COMException(g_Txterror);
@@ -562,7 +560,7 @@ namespace KNmProldBD
         }
 
         /// <summary>
-        /// Replaces com without closing the previous channel. The arguments are saved for later
+        /// Aborts the previous channel and replaces com. The arguments are saved for later
         /// reconnects.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
@@ -570,6 +568,10 @@ namespace KNmProldBD
             g_valueA = valueA;
             g_valueB = valueB;
 
+            if (com != null)
+            {
+                ((System.ServiceModel.IClientChannel)com).Abort();
+            }
             com = new ServiceWrapper<IKNmProldWCF>(valueA, valueB).Channel;
         }
 

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
+using System.Threading;
 using AppServer;
 using Xunit;
 
@@ -38,6 +39,19 @@ namespace KNmProldBD.Tests
             }
         }
 
+        /// <summary>
+        /// Takes the place of Console.Out while the in-process stand-in prints a call: each line
+        /// waits half a second, so the server answers after the client's call has timed out.
+        /// </summary>
+        private class SalidaLenta : StringWriter
+        {
+            public override void WriteLine(string value)
+            {
+                Thread.Sleep(500);
+                base.WriteLine(value);
+            }
+        }
+
         [Fact]
         public void ProveedorEscrituras_ApplyUpdatesGuardaYDevuelveDBNull_ExecuteGuardaParams()
         {
@@ -53,6 +67,21 @@ namespace KNmProldBD.Tests
                 object parametros = "p1";
                 cliente.AS_Execute("clientes", "UPDATE clientes SET activo = 1", ref parametros, ref propietario);
                 Assert.Equal("p1", cliente.AS_GetParams("clientes", ref propietario));
+
+                // The stand-in stores this delta after the call has timed out, so it is reported
+                // and not sent again.
+                TextWriter salida = Console.Out;
+                Console.SetOut(new SalidaLenta());
+                try
+                {
+                    ServidorFixture.AgotarEspera(cliente);
+                    COMException ex = Assert.Throws<COMException>(() => cliente.AS_ApplyUpdates("clientes", new byte[] { 4 }, -1, out errores, ref propietario));
+                    Assert.StartsWith("System.TimeoutException", ex.Message);
+                }
+                finally
+                {
+                    Console.SetOut(salida);
+                }
             }
         }
 

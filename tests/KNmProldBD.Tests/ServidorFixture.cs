@@ -1,6 +1,7 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.ServiceModel;
 using AppServer;
 using Xunit;
@@ -40,6 +41,16 @@ namespace KNmProldBD.Tests
             string error;
             Assert.Equal(0, cliente.ProgramLogin(new object[] { "ana", "clave" }, out datos, out error));
             return cliente;
+        }
+
+        /// <summary>
+        /// Makes the client's next call time out unless the server answers within 100 ms: sets the
+        /// operation timeout of KNmProld's channel.
+        /// </summary>
+        public static void AgotarEspera(KNmProld cliente)
+        {
+            FieldInfo com = typeof(KNmProld).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance);
+            ((IContextChannel)com.GetValue(cliente)).OperationTimeout = TimeSpan.FromMilliseconds(100);
         }
 
         public void Dispose()

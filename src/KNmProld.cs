@@ -34,8 +34,8 @@ namespace KNmProldBD
         /// Endpoint arguments saved by Set_Appserver; InicializaServer reuses them to rebuild the
         /// channel.
         /// </summary>
-        private string g_valueA;
-        private string g_valueB;
+        private string g_servidor;
+        private string g_puerto;
 
         /// <summary>
         /// Retries once after a reconnect when the channel drops. The retry sits outside the try, so
@@ -549,7 +549,7 @@ namespace KNmProldBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_puerto);
 
             // A communication failure during this login also returns 1, so no retry runs on a
             // channel that is not logged in.
@@ -565,8 +565,8 @@ namespace KNmProldBD
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_servidor = valueA;
+            g_puerto = valueB;
 
             if (com != null)
             {

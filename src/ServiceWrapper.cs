@@ -3,17 +3,17 @@ using System.ServiceModel;
 namespace KactusDiscovery
 {
     /// <summary>
-    /// Builds the client channel for contract T on the application server: valueA is the host,
-    /// valueB the port, and the endpoint is named after the contract.
+    /// Builds the client channel for contract T on the application server; the endpoint is named
+    /// after the contract.
     /// </summary>
     public class ServiceWrapper<T>
     {
         private readonly ChannelFactory<T> factory;
 
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string servidor, string puerto)
         {
             factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
-                new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + typeof(T).Name));
+                new EndpointAddress("net.tcp://" + servidor + ":" + puerto + "/" + typeof(T).Name));
         }
 
         public T Channel

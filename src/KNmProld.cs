@@ -94,7 +94,7 @@ namespace KNmProldBD
 
             object[] arrParams;
 
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
             {
                 arrParams = (object[])Params;
             }
@@ -297,12 +297,11 @@ namespace KNmProldBD
             try
             {
                 g_data_in = p_data_in;
-                object[] valores = (object[])(p_data_in);
+                object[] valores = (object[])p_data_in;
                 object[] valoresRetorno;
-                int resultado;
                 // Within this class, InicializaServer treats a result of 1 as a failed login.
-                resultado = com.ProgramLogin(valores, out valoresRetorno, out p_txtError);
-                p_data_out = (object)(valoresRetorno);
+                int resultado = com.ProgramLogin(valores, out valoresRetorno, out p_txtError);
+                p_data_out = valoresRetorno;
                 return resultado;
             }
             catch (System.ServiceModel.FaultException ex)
@@ -347,9 +346,8 @@ namespace KNmProldBD
             try
             {
                 object[] valoresRetorno;
-                int resultado;
-                resultado = com.Generic(gen, out valoresRetorno);
-                pDataOUT = (object)(valoresRetorno);
+                int resultado = com.Generic(gen, out valoresRetorno);
+                pDataOUT = valoresRetorno;
                 return resultado;
             }
             catch (System.ServiceModel.FaultException ex)
@@ -425,7 +423,7 @@ namespace KNmProldBD
                 object[] arrPrograma = (object[])pArrPrograma;
                 object[] valoresRetorno;
                 com.BuscarPathProgramaArreglo(arrPrograma, pStParams, pStTipUsua, pStCodUsua, out valoresRetorno);
-                pDataOUT = (object)(valoresRetorno);
+                pDataOUT = valoresRetorno;
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -450,8 +448,7 @@ namespace KNmProldBD
             try
             {
                 object[] gen = (object[])pDataIN;
-                int resultado = com.GenerarRMT(gen);
-                return resultado;
+                return com.GenerarRMT(gen);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -508,7 +505,7 @@ namespace KNmProldBD
                 object[] gen = (object[])pDataIN;
                 object[] valoresRetorno;
                 int resultado = com.EjecutarSQL(gen, out valoresRetorno, out pStError);
-                pDataOUT = (object)(valoresRetorno);
+                pDataOUT = valoresRetorno;
                 return resultado;
             }
             catch (System.ServiceModel.FaultException ex)
@@ -523,7 +520,7 @@ namespace KNmProldBD
                 object[] gen = (object[])pDataIN;
                 object[] valoresRetorno;
                 int resultado = com.EjecutarSQL(gen, out valoresRetorno, out pStError);
-                pDataOUT = (object)(valoresRetorno);
+                pDataOUT = valoresRetorno;
                 return resultado;
 
             }
@@ -534,7 +531,7 @@ namespace KNmProldBD
                 object[] gen = (object[])pDataIN;
                 object[] valoresRetorno;
                 int resultado = com.EjecutarSQL(gen, out valoresRetorno, out pStError);
-                pDataOUT = (object)(valoresRetorno);
+                pDataOUT = valoresRetorno;
                 return resultado;
             }
             catch (Exception exc)

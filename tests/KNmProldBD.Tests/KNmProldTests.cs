@@ -10,7 +10,7 @@ namespace KNmProldBD.Tests
 {
     /// <summary>
     /// Each test does what the COM client does: creates KNmProld, Set_Appserver, ProgramLogin, the
-    /// job, and releases the object.
+    /// member under test, and releases the object.
     /// </summary>
     public class KNmProldTests : IClassFixture<ServidorFixture>
     {
